@@ -1,0 +1,48 @@
+namespace satin_support
+{
+    /// <summary>
+    /// Holds one log stream for the object's lifetime, appending to an existing file or creating a
+    /// new one; the finalizer closes it.
+    /// </summary>
+    class satin_log
+    {
+        System.IO.FileStream streamLog;
+        public satin_log()
+        {
+            // Relative to the working directory; the tmp folder must already exist or the
+            // FileStream constructor throws.
+            string LogFileName = @"tmp\logFile.txt";
+            if (!(System.IO.File.Exists(LogFileName)))
+            {
+                streamLog = new System.IO.FileStream(LogFileName, System.IO.FileMode.CreateNew);
+            }
+            else
+            {
+                streamLog = new System.IO.FileStream(LogFileName, System.IO.FileMode.Append);
+            }
+        }
+
+        public satin_log(string satinLogFile)
+        {
+            if (!(System.IO.File.Exists(satinLogFile)))
+            {
+                streamLog = new System.IO.FileStream(satinLogFile, System.IO.FileMode.CreateNew);
+            }
+            else
+            {
+                streamLog = new System.IO.FileStream(satinLogFile, System.IO.FileMode.Append);
+            }
+
+        }
+
+        ~satin_log()
+        {
+            streamLog.Close();
+        }
+
+        public void writeLog(string errStr)
+        {
+
+        }
+    }
+}
