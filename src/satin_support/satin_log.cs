@@ -42,7 +42,9 @@ namespace satin_support
 
         public void writeLog(string errStr)
         {
-
+            byte[] logLine = System.Text.Encoding.UTF8.GetBytes(System.DateTime.Now.ToString("yyyy-MM-dd HH\\:mm\\:ss") + " " + errStr + System.Environment.NewLine);
+            streamLog.Write(logLine, 0, logLine.Length);
+            streamLog.Flush();
         }
     }
 }
