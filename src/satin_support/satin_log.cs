@@ -2,7 +2,8 @@ namespace satin_support
 {
     /// <summary>
     /// Holds one log stream for the object's lifetime, appending to an existing file or creating a
-    /// new one; the finalizer closes it.
+    /// new one; the finalizer closes it. The stream is shared, so another object can open the same
+    /// file meanwhile.
     /// </summary>
     class satin_log
     {
@@ -14,11 +15,11 @@ namespace satin_support
             string LogFileName = @"tmp\logFile.txt";
             if (!(System.IO.File.Exists(LogFileName)))
             {
-                streamLog = new System.IO.FileStream(LogFileName, System.IO.FileMode.CreateNew);
+                streamLog = new System.IO.FileStream(LogFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
             }
             else
             {
-                streamLog = new System.IO.FileStream(LogFileName, System.IO.FileMode.Append);
+                streamLog = new System.IO.FileStream(LogFileName, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
             }
         }
 
@@ -26,18 +27,18 @@ namespace satin_support
         {
             if (!(System.IO.File.Exists(satinLogFile)))
             {
-                streamLog = new System.IO.FileStream(satinLogFile, System.IO.FileMode.CreateNew);
+                streamLog = new System.IO.FileStream(satinLogFile, System.IO.FileMode.CreateNew, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
             }
             else
             {
-                streamLog = new System.IO.FileStream(satinLogFile, System.IO.FileMode.Append);
+                streamLog = new System.IO.FileStream(satinLogFile, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.ReadWrite);
             }
 
         }
 
         ~satin_log()
         {
-            streamLog.Close();
+            streamLog?.Close();
         }
 
         public void writeLog(string errStr)

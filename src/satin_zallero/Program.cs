@@ -157,13 +157,14 @@ namespace satin_zallero
                     }
                  }
                 // Every later step writes through tw_LOG. If opening failed, the error goes only
-                // to the console and tw_LOG stays null.
+                // to the console and tw_LOG writes nowhere.
                 tw_LOG = new StreamWriter(aLOG);
             }
             catch (Exception e)
             {
                 dtNow = DateTime.Now;
                 Console.WriteLine("{0} {1} :{2}", dtNow.ToString("yyyy-MM-dd HH\\:mm\\:ss"), zalleroLogFile, e.Message);
+                tw_LOG = TextWriter.Null;
             }
 
             try
@@ -206,7 +207,7 @@ namespace satin_zallero
                 {
                     // Without output=, results go to satin-zallero-output.txt in the working
                     // directory, and the log gets an "Unable to open" line with an empty name.
-                    aPIPE = new FileStream("satin-zallero-output.txt", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    aPIPE = new FileStream("satin-zallero-output.txt", FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                     dtNow = DateTime.Now;
                     tw_LOG.WriteLine("{0} Unable to open :{1}", dtNow.ToString("yyyy-MM-dd HH\\:mm\\:ss"), outputFileName);
                 }
@@ -382,70 +383,70 @@ namespace satin_zallero
                     imageDocumentBack.Save(imageFileName);
                     // The image-name line carries only the file name, not the folder, so the
                     // caller has to know the image folder to find the file.
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "Back" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "Front" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageDocumentFront = resultdata.Data.ImageDocumentFront;
                     imageDocumentFront.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "Front" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageFace != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "Face" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageFace = resultdata.Data.ImageFace;
                     imageFace.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "Face" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageSignature != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "Signature" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageSignature = resultdata.Data.ImageSignature;
                     imageSignature.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "Signature" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentIRFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentIRFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageDocumentIRFront = resultdata.Data.ImageDocumentIRFront;
                     imageDocumentIRFront.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "DocumentIRFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentIRBack != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentIRBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageDocumentIRBack = resultdata.Data.ImageDocumentIRBack;
                     imageDocumentIRBack.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "DocumentIRBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentUVFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentUVFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageDocumentUVFront = resultdata.Data.ImageDocumentUVFront;
                     imageDocumentUVFront.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "DocumentUVFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentUVBack != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentUVBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageDocumentUVBack = resultdata.Data.ImageDocumentUVBack;
                     imageDocumentUVBack.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "DocumentUVBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "ImageFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageFront = resultdata.Data.ImageFront;
                     imageFront.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "ImageFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageBack != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "ImageBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
                     System.Drawing.Image imageBack = resultdata.Data.ImageBack;
                     imageBack.Save(imageFileName);
-                    tw_PIPE.WriteLine("image-name=" + resultdata.Data.DocumentType + "ImageBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
+                    tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
 
                 dtNow = DateTime.Now;
@@ -458,16 +459,16 @@ namespace satin_zallero
                 // rather than for missing fields.
                 dtNow = DateTime.Now;
                 tw_LOG.WriteLine("{0} Error: zallero-scan{1}", dtNow.ToString("yyyy-MM-dd HH\\:mm\\:ss"), e.Message);
-                tw_PIPE.WriteLine("Zallero-scan=FAIL");
+                tw_PIPE?.WriteLine("Zallero-scan=FAIL");
             }
 
             // Writers are closed before their streams so buffered text is flushed first. Closing a
             // StreamWriter also closes its stream, so the stream Close calls that follow have
             // nothing left to do.
-            tw_PIPE.Close();
+            tw_PIPE?.Close();
             tw_LOG.Close();
-            aPIPE.Close();
-            aLOG.Close();
+            aPIPE?.Close();
+            aLOG?.Close();
         }
     }
 }

@@ -98,6 +98,8 @@ namespace satin_zallero.Tests
             string pathArg = "path=" + appFolder;
             string folderArg = "folder=" + Path.Combine(workFolder, "missing");
 
+            File.WriteAllLines(Path.Combine(workFolder, "satin-zallero-output.txt"), Enumerable.Repeat("Stale=line from an earlier run", 20));
+
             Run(document, pathArg, folderArg);
 
             string[] log = ReadLines("app", "log", "zallero-scan.txt");
@@ -106,6 +108,23 @@ namespace satin_zallero.Tests
             Assert.Contains(log, line => line.EndsWith(" " + folderArg));
             Assert.Contains(ReadLines("satin-zallero-output.txt"), line => line.StartsWith("image-name=DLFace"));
             Assert.Single(Directory.GetFiles(Path.Combine(appFolder, "tmp"), "DLFace*.png"));
+            Assert.DoesNotContain("Stale=line from an earlier run", ReadLines("satin-zallero-output.txt"));
+        }
+
+        [Fact]
+        public void RunsOnWhenLogOrOutputCannotBeOpened()
+        {
+            string document = WriteDocument("FirstName=Anna");
+
+            // A folder in the log file's place: the log can't be opened, the scan still runs.
+            Directory.CreateDirectory(Path.Combine(workFolder, "zallero-scan.txt"));
+            Run(document, "output=" + Path.Combine(workFolder, "out.txt"));
+            Assert.Contains("FirstName=Anna", ReadLines("out.txt"));
+            Directory.Delete(Path.Combine(workFolder, "zallero-scan.txt"));
+
+            // An output file in a missing folder: the run is still logged to its end.
+            Run(document, "output=" + Path.Combine(workFolder, "missing", "out.txt"));
+            Assert.Contains(ReadLines("zallero-scan.txt"), line => line.Contains("Error: zallero-scan"));
         }
     }
 }

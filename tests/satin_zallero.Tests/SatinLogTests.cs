@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using satin_support;
 using Xunit;
 
@@ -38,6 +39,21 @@ namespace satin_zallero.Tests
             Assert.Equal(2, appended.Length);
             Assert.Equal(created[0], appended[0]);
             Assert.Matches(timestamp + "second line$", appended[1]);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void OpenLogInMissingFolder()
+        {
+            Assert.Throws<DirectoryNotFoundException>(() => new satin_log(Path.Combine(Path.GetTempPath(), "satin_missing_" + Guid.NewGuid().ToString("N"), "log.txt")));
+        }
+
+        // A log that failed to open is finalized without taking the process down.
+        [Fact]
+        public void FinalizesLogThatFailedToOpen()
+        {
+            OpenLogInMissingFolder();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
     }
 }
