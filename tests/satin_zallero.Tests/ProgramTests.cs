@@ -106,9 +106,10 @@ namespace satin_zallero.Tests
             Assert.Contains(log, line => line.Contains("V1.0.0.4"));
             Assert.Contains(log, line => line.EndsWith(" " + pathArg));
             Assert.Contains(log, line => line.EndsWith(" " + folderArg));
-            Assert.Contains(ReadLines("satin-zallero-output.txt"), line => line.StartsWith("image-name=DLFace"));
+            string[] output = ReadLines("satin-zallero-output.txt");
+            Assert.Contains(output, line => line.StartsWith("image-name=DLFace"));
+            Assert.DoesNotContain("Stale=line from an earlier run", output);
             Assert.Single(Directory.GetFiles(Path.Combine(appFolder, "tmp"), "DLFace*.png"));
-            Assert.DoesNotContain("Stale=line from an earlier run", ReadLines("satin-zallero-output.txt"));
         }
 
         [Fact]
