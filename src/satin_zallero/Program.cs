@@ -379,8 +379,7 @@ namespace satin_zallero
                     // suffixes are distinct, so names within one run differ. A later run in the
                     // same second with the same DocumentType overwrites the file.
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "Back" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageDocumentBack = resultdata.Data.ImageDocumentBack;
-                    imageDocumentBack.Save(imageFileName);
+                    resultdata.Data.ImageDocumentBack.Save(imageFileName);
                     // The image-name line carries only the file name, not the folder, so the
                     // caller has to know the image folder to find the file.
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
@@ -388,64 +387,55 @@ namespace satin_zallero
                 if (resultdata.Data.ImageDocumentFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "Front" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageDocumentFront = resultdata.Data.ImageDocumentFront;
-                    imageDocumentFront.Save(imageFileName);
+                    resultdata.Data.ImageDocumentFront.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageFace != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "Face" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageFace = resultdata.Data.ImageFace;
-                    imageFace.Save(imageFileName);
+                    resultdata.Data.ImageFace.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageSignature != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "Signature" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageSignature = resultdata.Data.ImageSignature;
-                    imageSignature.Save(imageFileName);
+                    resultdata.Data.ImageSignature.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentIRFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentIRFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageDocumentIRFront = resultdata.Data.ImageDocumentIRFront;
-                    imageDocumentIRFront.Save(imageFileName);
+                    resultdata.Data.ImageDocumentIRFront.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentIRBack != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentIRBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageDocumentIRBack = resultdata.Data.ImageDocumentIRBack;
-                    imageDocumentIRBack.Save(imageFileName);
+                    resultdata.Data.ImageDocumentIRBack.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentUVFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentUVFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageDocumentUVFront = resultdata.Data.ImageDocumentUVFront;
-                    imageDocumentUVFront.Save(imageFileName);
+                    resultdata.Data.ImageDocumentUVFront.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageDocumentUVBack != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "DocumentUVBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageDocumentUVBack = resultdata.Data.ImageDocumentUVBack;
-                    imageDocumentUVBack.Save(imageFileName);
+                    resultdata.Data.ImageDocumentUVBack.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageFront != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "ImageFront" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageFront = resultdata.Data.ImageFront;
-                    imageFront.Save(imageFileName);
+                    resultdata.Data.ImageFront.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
                 if (resultdata.Data.ImageBack != null)
                 {
                     imageFileName = Path.Combine(imageFolder, resultdata.Data.DocumentType + "ImageBack" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png");
-                    System.Drawing.Image imageBack = resultdata.Data.ImageBack;
-                    imageBack.Save(imageFileName);
+                    resultdata.Data.ImageBack.Save(imageFileName);
                     tw_PIPE.WriteLine("image-name=" + Path.GetFileName(imageFileName));
                 }
 
