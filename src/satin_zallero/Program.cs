@@ -172,15 +172,15 @@ namespace satin_zallero
                 // Rebuilds the command line for the log, e.g. the executable name followed by "
                 // output=c:\out.txt path=c:\app". Each argument is then also logged on its own
                 // line, in its original case.
-                string outFileName = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName);
+                string commandLine = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName);
                 foreach (string arg in args)
                 {
-                    outFileName = outFileName + " " + arg;
+                    commandLine = commandLine + " " + arg;
                 }
                 dtNow = DateTime.Now;
                 // Every log line starts with a local yyyy-MM-dd HH:mm:ss timestamp. The escaped
                 // colons stay literal instead of becoming the culture's time separator.
-                tw_LOG.WriteLine("{0} {1} {2}", dtNow.ToString("yyyy-MM-dd HH\\:mm\\:ss"), version, outFileName);
+                tw_LOG.WriteLine("{0} {1} {2}", dtNow.ToString("yyyy-MM-dd HH\\:mm\\:ss"), version, commandLine);
                 tw_LOG.WriteLine("{0} {1}", dtNow.ToString("yyyy-MM-dd HH\\:mm\\:ss"), Path.GetFullPath(Process.GetCurrentProcess().MainModule.FileName));
                 foreach (string arg in args)
                     tw_LOG.WriteLine("{0} {1}", dtNow.ToString("yyyy-MM-dd HH\\:mm\\:ss"), arg);
