@@ -39,7 +39,7 @@ namespace satin_zallero
             DateTime dtNow = DateTime.Now;
 
             // To hold all scend data
-            ReaderInterface _dataToDecoder = null;
+            ReaderInterface reader = null;
             ReaderResult resultdata = null;
 
             try
@@ -230,8 +230,8 @@ namespace satin_zallero
                 // If the reader cannot be created or the scan throws, resultdata stays null. The
                 // first field access below then throws, and the caller gets just a
                 // Zallero-scan=FAIL line.
-                _dataToDecoder = new ReaderInterface();
-                resultdata = _dataToDecoder.Scan(false, true, true);
+                reader = new ReaderInterface();
+                resultdata = reader.Scan(false, true, true);
             }
             catch (Exception e)
             {
